@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Text.RegularExpressions;
 
 namespace Galvaza.Shared.Environment.Tests;
 
@@ -72,7 +71,7 @@ public class ReadingTests
         Assert.Equal("Loopback", loopback.NetworkInterfaceType);
         Assert.True(info.ActiveInterfaceCount >= 1);
         Assert.All(info.Interfaces.Where(i => i.PhysicalAddress != ""),
-            i => Assert.Matches(new Regex("^[0-9A-F]{2}(-[0-9A-F]{2})*$"), i.PhysicalAddress));
+            i => Assert.Matches("^[0-9A-F]{2}(-[0-9A-F]{2})*$", i.PhysicalAddress));
     }
 
     [Fact]
