@@ -556,11 +556,9 @@ public class EnvironmentService : IEnvironmentService
     /// </summary>
     public GpuInfo GetGpuInfo()
     {
-        var devices = GetGpuDevices();
-
         return new GpuInfo
         {
-            Devices = devices
+            Devices = GetGpuDevices()
         };
     }
 
